@@ -23,7 +23,8 @@ namespace simpliss
 
         private class Nota
         {
-            public string Prestador, Numero, CodigoVerificacao, Protocolo, Rps;
+            public string Prestador, CodigoVerificacao, Protocolo, Rps;
+            public long Numero;
             public DateTime DataEmissao;
             public XElement Declaracao;
             public bool Cancelada;
@@ -143,7 +144,7 @@ namespace simpliss
             List<XElement> listaRps = Busca(lote, "ListaRps").Elements().ToList();
             List<string> chaves = listaRps.Select(ChaveRps).ToList();
             if (chaves.Any(c => Usado(prestador, c)) || chaves.Distinct().Count() < chaves.Count)
-                return Recusa("E10", "RPS já informado.", "Envie RPS com número ainda não usado pelo prestador.");
+                return RpsJaInformado();
 
             string protocolo = (++ultimoProtocolo).ToString();
             foreach (XElement rps in listaRps)
@@ -156,14 +157,15 @@ namespace simpliss
             XElement rps = envio.Elements().First();
             string prestador = CpfCnpj(Busca(rps, "Prestador"));
             if (Usado(prestador, ChaveRps(rps)))
-                return Recusa("E10", "RPS já informado.", "Envie RPS com número ainda não usado pelo prestador.");
+                return RpsJaInformado();
             return new object[] { new XElement(ABRASF + "ListaNfse", CompNfse(Emite(prestador, rps, null))) };
         }
 
         private object[] ConsultarLoteRps(XElement envio)
         {
             string prestador = CpfCnpj(Busca(envio, "Prestador"));
-            List<Nota> lote = notas.Where(n => n.Prestador == prestador && n.Protocolo == Valor(envio, "Protocolo")).ToList();
+            string protocolo = Valor(envio, "Protocolo");
+            List<Nota> lote = notas.Where(n => n.Prestador == prestador && n.Protocolo == protocolo).ToList();
             if (lote.Count == 0)
                 return new object[] { new XElement(ABRASF + "Situacao", 1) }.Concat(Recusa("E86", "Número do protocolo não encontrado.", "Informe o protocolo recebido no envio do lote.")).ToArray();
             return new object[] { new XElement(ABRASF + "Situacao", 4), new XElement(ABRASF + "ListaNfse", lote.Select(CompNfse)) };
@@ -183,7 +185,7 @@ namespace simpliss
         {
             string prestador = CpfCnpj(Busca(envio, "Prestador"));
             long inicial = long.Parse(Valor(envio, "NumeroNfseInicial")), final = long.Parse(Valor(envio, "NumeroNfseFinal"));
-            List<Nota> faixa = notas.Where(n => n.Prestador == prestador && long.Parse(n.Numero) >= inicial && long.Parse(n.Numero) <= final).ToList();
+            List<Nota> faixa = notas.Where(n => n.Prestador == prestador && n.Numero >= inicial && n.Numero <= final).ToList();
             if (faixa.Count == 0)
                 return Recusa("E78", "Nenhuma NFS-e encontrada na faixa informada.", "Informe uma faixa de NFS-e emitidas pelo prestador.");
             return new object[] { new XElement(ABRASF + "ListaNfse", faixa.Select(CompNfse)) };
@@ -194,7 +196,8 @@ namespace simpliss
             XElement pedido = Busca(envio, "Pedido");
             XElement identificacao = Busca(pedido, "IdentificacaoNfse");
             string prestador = CpfCnpj(identificacao);
-            Nota nota = notas.FirstOrDefault(n => n.Prestador == prestador && long.Parse(n.Numero) == long.Parse(Valor(identificacao, "Numero")));
+            long numero = long.Parse(Valor(identificacao, "Numero"));
+            Nota nota = notas.FirstOrDefault(n => n.Prestador == prestador && n.Numero == numero);
             if (nota == null)
                 return Recusa("E78", "NFS-e não encontrada.", "Informe o número de uma NFS-e emitida pelo prestador.");
             if (nota.Cancelada)
@@ -208,7 +211,7 @@ namespace simpliss
             Nota nota = new Nota
             {
                 Prestador = prestador,
-                Numero = (notas.Count(n => n.Prestador == prestador) + 1).ToString(),
+                Numero = notas.Count(n => n.Prestador == prestador) + 1,
                 CodigoVerificacao = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper(),
                 DataEmissao = DateTime.Now,
                 Protocolo = protocolo,
@@ -232,6 +235,11 @@ namespace simpliss
         {
             return new object[] { new XElement(ABRASF + "ListaMensagemRetorno", new XElement(ABRASF + "MensagemRetorno",
                 new XElement(ABRASF + "Codigo", codigo), new XElement(ABRASF + "Mensagem", mensagem), new XElement(ABRASF + "Correcao", correcao))) };
+        }
+
+        private static object[] RpsJaInformado()
+        {
+            return Recusa("E10", "RPS já informado.", "Envie RPS com número ainda não usado pelo prestador.");
         }
 
         private bool Usado(string prestador, string chaveRps)
