@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using integrador_exemplo;
@@ -15,7 +14,7 @@ using Xunit;
 namespace tests
 {
     // Cada tarefa pelo plug-in carregado como o host de exemplo o carrega, contra o SimplISS (stand-in)
-    // em loopback, numa pasta de trabalho nova, com o modo gerarNFSe alcançando-o pelo proxy.
+    // em loopback, numa pasta de trabalho nova; o modo gerarNFSe também o alcança pela url dada.
     public class TarefasTests : IDisposable
     {
         private const string GERAR = "22222222000122";
@@ -30,7 +29,6 @@ namespace tests
         {
             servico.Inicia(0);
             url = "http://127.0.0.1:" + servico.Porta + "/nfseservice.svc";
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + servico.Porta);
             string pasta = Path.Combine(Path.GetTempPath(), "simpliss_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
             Directory.SetCurrentDirectory(pasta);
@@ -134,6 +132,8 @@ namespace tests
             Assert.Equal(new[] { "1", "2" }, Enviado("ListaRps", "Rps", "InfDeclaracaoPrestacaoServico", "Rps", "IdentificacaoRps", "Numero"));
             Assert.Equal(2, Enviado("ListaRps", "Rps", "Signature").Length);
             Assert.Single(Enviado("EnviarLoteRpsEnvio", "Signature"));
+            // serviço no país: sem CodigoPais
+            Assert.Empty(Enviado("Servico", "CodigoPais"));
         }
 
         [Fact]
@@ -149,6 +149,13 @@ namespace tests
             // o tomador do exterior (Uf EX) vai com o município 99999 e o seu país
             Assert.Equal(new[] { "4202404", "99999" }, Enviado("Tomador", "Endereco", "CodigoMunicipio"));
             Assert.Equal(new[] { "1058", "639" }, Enviado("Tomador", "Endereco", "CodigoPais"));
+            // tomador identificado sem endereço: vai sem a inscrição
+            envio = Pedido<BeltaroEnviarLoteRpsEnvio>("enviar_lote.xml");
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = "3";
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.Endereco = null;
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = "4";
+            Assert.Single(Valores(EnviaLote(envio), "EnviarLoteRpsResposta", "Protocolo"));
+            Assert.Empty(Enviado("IdentificacaoTomador", "InscricaoMunicipal"));
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace nfsecomum
 
             foreach (XmlElement elemento in lista)
             {
-                SignedXml assinado = new SignedXmlElemento(documento, elemento);
+                SignedXml assinado = new SignedXml(documento);
                 assinado.SigningKey = certificado.PrivateKey;
                 assinado.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigC14NTransformUrl;
                 assinado.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
@@ -63,22 +63,6 @@ namespace nfsecomum
 
                 elemento.ParentNode.InsertAfter(documento.ImportNode(assinado.GetXml(), true), elemento);
             }
-        }
-    }
-
-    // A referência aponta sempre o elemento que se assina, mesmo onde o Id se repete no documento.
-    internal class SignedXmlElemento : SignedXml
-    {
-        private readonly XmlElement elemento;
-
-        public SignedXmlElemento(XmlDocument documento, XmlElement elemento) : base(documento)
-        {
-            this.elemento = elemento;
-        }
-
-        public override XmlElement GetIdElement(XmlDocument documento, string id)
-        {
-            return elemento;
         }
     }
 

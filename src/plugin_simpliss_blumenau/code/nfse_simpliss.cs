@@ -138,6 +138,12 @@ namespace nfse_simpliss
         [XmlIgnore]
         public bool MunicipioIncidenciaSpecified;
         public string NumeroProcesso;
+
+        // CodigoPais é opcional: só vai quando o plug-in o preenche.
+        public bool ShouldSerializeCodigoPais()
+        {
+            return this.CodigoPais != 0;
+        }
     }
 
     [XmlType(Namespace = "http://www.abrasf.org.br/nfse.xsd")]

@@ -135,7 +135,7 @@ namespace plugins
                         System.Xml.XmlNodeList elemListMensagem = xmlRetorno.GetElementsByTagName("Mensagem", "*");
                         System.Xml.XmlNodeList elemListCorrecao = xmlRetorno.GetElementsByTagName("Correcao", "*");
 
-                        resposta = @"<?xml version=""1.0"" encoding=""iso-8859-1""?><EnviarLoteRpsResposta xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaMensagemRetorno><MensagemRetorno><Codigo>" + elemListCodigo[0].InnerText + @"</Codigo><Mensagem>" + elemListMensagem[0].InnerText + @"</Mensagem><Correcao>" + elemListCorrecao[0].InnerText + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
+                        resposta = @"<?xml version=""1.0"" encoding=""iso-8859-1""?><EnviarLoteRpsResposta xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaMensagemRetorno><MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(elemListCodigo[0].InnerText) + @"</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(elemListMensagem[0].InnerText) + @"</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(elemListCorrecao[0].InnerText) + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
                     }
                 }
                 catch (Exception ex)
@@ -183,7 +183,7 @@ namespace plugins
                 NfseService ws = new NfseService();
                 ws.Url = url;
                 System.Net.ServicePointManager.Expect100Continue = false;
-                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidaCertificado);
                 if (url.StartsWith("https"))
                     ws.ClientCertificates.Add(certificado);
@@ -371,7 +371,7 @@ namespace plugins
                                 System.Xml.XmlNodeList elemListMensagem = xmlRetorno.GetElementsByTagName("Mensagem", "*");
                                 System.Xml.XmlNodeList elemListCorrecao = xmlRetorno.GetElementsByTagName("Correcao", "*");
 
-                                resposta = @"<ConsultarLoteRpsResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><Situacao>1</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>" + elemListCodigo[0].InnerText + @"</Codigo><Mensagem>" + elemListMensagem[0].InnerText + @"</Mensagem><Correcao>" + elemListCorrecao[0].InnerText + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                                resposta = @"<ConsultarLoteRpsResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><Situacao>1</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(elemListCodigo[0].InnerText) + @"</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(elemListMensagem[0].InnerText) + @"</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(elemListCorrecao[0].InnerText) + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                             }
                         }
                         catch (Exception ex)
@@ -425,7 +425,7 @@ namespace plugins
                 NfseService ws = new NfseService();
                 ws.Url = url;
                 System.Net.ServicePointManager.Expect100Continue = false;
-                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 if (url.StartsWith("https"))
                     ws.ClientCertificates.Add(certificado);
 
@@ -517,7 +517,7 @@ namespace plugins
             NfseService ws = new NfseService();
             ws.Url = url;
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             if (url.StartsWith("https"))
                 ws.ClientCertificates.Add(certificado);
                 
@@ -611,7 +611,7 @@ namespace plugins
             NfseService ws = new NfseService();
             ws.Url = url;
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             if (url.StartsWith("https"))
                 ws.ClientCertificates.Add(certificado);
 
@@ -651,7 +651,7 @@ namespace plugins
                     System.Xml.XmlNodeList elemListMensagem = xmldoc.GetElementsByTagName("Mensagem", "*");
                     System.Xml.XmlNodeList elemListCorrecao = xmldoc.GetElementsByTagName("Correcao", "*");
 
-                    resposta = @"<ConsultarNfseFaixaResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaMensagemRetorno><MensagemRetorno><Codigo>" + elemListCodigo[0].InnerText + @"</Codigo><Mensagem>" + elemListMensagem[0].InnerText + @"</Mensagem><Correcao>" + elemListCorrecao[0].InnerText + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
+                    resposta = @"<ConsultarNfseFaixaResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaMensagemRetorno><MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(elemListCodigo[0].InnerText) + @"</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(elemListMensagem[0].InnerText) + @"</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(elemListCorrecao[0].InnerText) + @"</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
                 }
 
             }
@@ -694,7 +694,7 @@ namespace plugins
             NfseService ws = new NfseService();
             ws.Url = url;
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             if (url.StartsWith("https"))
                 ws.ClientCertificates.Add(certificado);
 
@@ -771,7 +771,7 @@ namespace plugins
             destInfRps.DataEmissao = origInfRps.DataEmissao;
             destInfRps.Status = origInfRps.Status;
             destInfRps.RpsSubstituido = null;
-            dest.Rps.InfDeclaracaoPrestacaoServico.Id = origInfRps.Id;
+            dest.Rps.InfDeclaracaoPrestacaoServico.Id = "I" + origInfRps.Id;
             dest.Rps.InfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified =
                 orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified;
             dest.Rps.InfDeclaracaoPrestacaoServico.RegimeEspecialTributacao =
@@ -935,7 +935,7 @@ namespace plugins
                 nfse_simpliss.tcInfRps destInfRps = dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps;
                 nfsetipos.tcInfRps origInfRps = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps;
                 nfsetipos.tcInfDeclaracaoPrestacaoServico origInfDPS = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
-                dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Id = "I" + orig.LoteRps.Id;
+                dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Id = "I" + origInfRps.Id;
                 destInfDPS.Servico = new nfse_simpliss.tcDadosServico();
                 nfse_simpliss.tcDadosServico destServico = destInfDPS.Servico;
                 nfsetipos.tcDadosServico origServico = origInfDPS.Servico;
@@ -1038,7 +1038,7 @@ namespace plugins
                             destTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (origTomador.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_simpliss.ItemChoiceType.Cnpj : nfse_simpliss.ItemChoiceType.Cpf);
                             destTomador.IdentificacaoTomador.CpfCnpj.Item = origTomador.IdentificacaoTomador.CpfCnpj.Item;
                         }
-                        if (codMunEmitente == origTomador.Endereco.CodigoMunicipio)
+                        if (origTomador.Endereco != null && codMunEmitente == origTomador.Endereco.CodigoMunicipio)
                         {
                             destTomador.IdentificacaoTomador.InscricaoMunicipal = origTomador.IdentificacaoTomador.InscricaoMunicipal;
                         }
@@ -1274,7 +1274,7 @@ namespace plugins
 					tcCompNfse[0].Nfse = new nfsetipos.tcNfse();
 					tcCompNfse[0].Nfse.versao = "2.00";
 					tcCompNfse[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-					nfse_simpliss.tcInfNfse origInfNfse = ((nfse_simpliss.tcCompNfse)orig.Item).Nfse.InfNfse;
+					nfse_simpliss.tcInfNfse origInfNfse = ((nfse_simpliss.tcCompNfse)origNfse.Item).Nfse.InfNfse;
 					nfsetipos.tcInfNfse destInfNfse = tcCompNfse[0].Nfse.InfNfse;
 					ConverteNfse(origInfNfse, destInfNfse);
 					((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = tcCompNfse;
@@ -1369,7 +1369,7 @@ namespace plugins
 			if (nfseOrig.Prestador.Endereco != null)
 			{
 				nfseDest.EnderecoPrestadorServico = new nfsetipos.tcEndereco();
-				nfseDest.EnderecoPrestadorServico.Endereco = nfseOrig.Prestador.Endereco.ToString();
+				nfseDest.EnderecoPrestadorServico.Endereco = nfseOrig.Prestador.Endereco.Endereco;
 				nfseDest.EnderecoPrestadorServico.Numero = nfseOrig.Prestador.Endereco.Numero;
 				nfseDest.EnderecoPrestadorServico.Complemento = nfseOrig.Prestador.Endereco.Complemento;
 				nfseDest.EnderecoPrestadorServico.Bairro = nfseOrig.Prestador.Endereco.Bairro;
@@ -1576,12 +1576,12 @@ namespace plugins
         {
             string soap = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:sis=\"http://www.sistema.com.br/Sistema.Ws.Nfse\" xmlns:nfse=\"http://www.abrasf.org.br/nfse.xsd\" xmlns:xd=\"http://www.w3.org/2000/09/xmldsig#\"><soapenv:Header/><soapenv:Body><sis:GerarNfse><sis:GerarNfseEnvio>" + xml + "</sis:GerarNfseEnvio></sis:GerarNfse></soapenv:Body></soapenv:Envelope>";
 
-            Log.WriteLine("URL DO SOAP: http://wsblumenau.simplissweb.com.br/nfseservice.svc");
+            Log.WriteLine("URL DO SOAP: " + url);
 			Log.WriteLine("SOAP Enviado\r\n" + soap);
 
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3|SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; 
-			HttpWebRequest webreq = (HttpWebRequest)WebRequest.Create("http://wsblumenau.simplissweb.com.br/nfseservice.svc");
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+			HttpWebRequest webreq = (HttpWebRequest)WebRequest.Create(url);
 
             if (url.StartsWith("https"))
             {
