@@ -101,9 +101,6 @@ namespace plugins
                     xmlRetorno.LoadXml(xmlEnvioRetornado);
                     System.Xml.XmlNodeList elemListNumero = xmlRetorno.GetElementsByTagName("Numero", "*");
                     System.Xml.XmlNodeList elemListDataEmissao = xmlRetorno.GetElementsByTagName("DataEmissao", "*");
-                    System.Xml.XmlNodeList elemListCodigoVerificacao = xmlRetorno.GetElementsByTagName("CodigoVerificacao", "*");
-                    System.Xml.XmlNodeList elemListSerie = xmlRetorno.GetElementsByTagName("Serie", "*");
-                    System.Xml.XmlNodeList elemListTipo = xmlRetorno.GetElementsByTagName("Tipo", "*");
 
                     if (null != elemListNumero && elemListNumero.Count > 0)
                     {
@@ -129,7 +126,6 @@ namespace plugins
                     }
                     else
                     {
-                        XmlDocument xmlRetornoReader = new XmlDocument();
                         xmlRetorno.LoadXml(xmlEnvioRetornado);
                         System.Xml.XmlNodeList elemListCodigo = xmlRetorno.GetElementsByTagName("Codigo", "*");
                         System.Xml.XmlNodeList elemListMensagem = xmlRetorno.GetElementsByTagName("Mensagem", "*");
@@ -365,7 +361,6 @@ namespace plugins
                             }
                             else
                             {
-                                XmlDocument xmlRetornoReader = new XmlDocument();
                                 xmlRetorno.LoadXml(resposta);
                                 System.Xml.XmlNodeList elemListCodigo = xmlRetorno.GetElementsByTagName("Codigo", "*");
                                 System.Xml.XmlNodeList elemListMensagem = xmlRetorno.GetElementsByTagName("Mensagem", "*");
@@ -534,12 +529,9 @@ namespace plugins
             {
                 xmldoc.LoadXml(xml);
                 System.Xml.XmlNodeList elemListDataEmissao = xmldoc.GetElementsByTagName("DataEmissao", "*");
-                System.Xml.XmlNodeList elemListNumeroLote = xmldoc.GetElementsByTagName("DataEmissao", "*");
                 System.Xml.XmlNodeList elemListNumero = xmldoc.GetElementsByTagName("Numero", "*");
                 System.Xml.XmlNodeList elemListSerie = xmldoc.GetElementsByTagName("Serie", "*");
                 System.Xml.XmlNodeList elemListCodigoVerificacao = xmldoc.GetElementsByTagName("CodigoVerificacao", "*");
-                System.Xml.XmlNodeList elemListOptanteSimplesNacional = xmldoc.GetElementsByTagName("OptanteSimplesNacional", "*");
-                System.Xml.XmlNodeList elemListIdentificacaoRps = xmldoc.GetElementsByTagName("IdentificacaoRps", "*");
 
                 var xmldocOriginal = new XmlNamespaceManager(xmldoc.NameTable);
                 xmldocOriginal.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
@@ -631,7 +623,6 @@ namespace plugins
                 System.Xml.XmlNodeList elemListDataEmissao = xmldoc.GetElementsByTagName("DataEmissao", "*");
                 System.Xml.XmlNodeList elemListNumero = xmldoc.GetElementsByTagName("Numero", "*");
                 System.Xml.XmlNodeList elemListCodigoVerificacao = xmldoc.GetElementsByTagName("CodigoVerificacao", "*");
-                System.Xml.XmlNodeList elemListOptanteSimplesNacional = xmldoc.GetElementsByTagName("OptanteSimplesNacional", "*");
 
                 var xmldocOriginal = new XmlNamespaceManager(xmldoc.NameTable);
                 xmldocOriginal.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
@@ -1247,8 +1238,8 @@ namespace plugins
                 numeroFim = Int64.Parse(numeroFim.Substring(4)).ToString();
             }
 
-            dest.Faixa.NumeroNfseInicial = numeroInicio.ToString();
-            dest.Faixa.NumeroNfseFinal = numeroFim.ToString();
+            dest.Faixa.NumeroNfseInicial = numeroInicio;
+            dest.Faixa.NumeroNfseFinal = numeroFim;
             dest.Pagina = orig.Pagina;
 
             return dest;
@@ -1484,7 +1475,7 @@ namespace plugins
 					destInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoMunicipio = origInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoMunicipio;
                     destInfDeclaracaoPrestacaoServico.Tomador.Endereco.Uf = origInfDeclaracaoPrestacaoServico.Tomador.Endereco.Uf.ToString();
                     destInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPaisSpecified = origInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPaisSpecified;
-                    destInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais = (int)Convert.ToInt16(origInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais);
+                    destInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais = Convert.ToInt16(origInfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais);
                     destInfDeclaracaoPrestacaoServico.Tomador.Endereco.Cep = origInfDeclaracaoPrestacaoServico.Tomador.Endereco.Cep.ToString();
 				}
 				if (origInfDeclaracaoPrestacaoServico.Tomador.Contato != null)
