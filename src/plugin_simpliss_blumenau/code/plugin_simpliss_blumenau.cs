@@ -444,13 +444,13 @@ namespace plugins
                     System.Xml.XmlNodeList elemListSerie = xmlRetorno.GetElementsByTagName("Serie");
                     System.Xml.XmlNodeList elemListTipo = xmlRetorno.GetElementsByTagName("Tipo");
 
-                    var xmldocOriginal = new XmlNamespaceManager(xmldoc.NameTable);
-                    xmldocOriginal.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
-                    var xmldocOriginalRetorno = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", xmldocOriginal);
+                    var nsmgr = new XmlNamespaceManager(xmldoc.NameTable);
+                    nsmgr.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
+                    var elemNumeroRps = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", nsmgr);
 
                     if (null != elemListNumero && elemListNumero.Count > 0)
                     {
-                        var numeroRps = xmldocOriginalRetorno != null ? xmldocOriginalRetorno.InnerText : elemListNumero[1].InnerText;
+                        var numeroRps = elemNumeroRps != null ? elemNumeroRps.InnerText : elemListNumero[1].InnerText;
                         resposta = @"<ConsultarLoteRpsResposta xmlns=""http://www.abrasf.org.br/nfse.xsd"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:schemaLocation=""nfse.xsd""><Situacao>4</Situacao><ListaNfse>" + "\n" +
                             @"<CompNfse><Nfse><InfNfse><Numero>" + elemListNumero[0].InnerText + @"</Numero><CodigoVerificacao>" + elemListCodigoVerificacao[0].InnerText + @"</CodigoVerificacao><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + @"</Numero><Serie>" + elemListSerie[0].InnerText + @"</Serie><Tipo>" + elemListTipo[0].InnerText + @"</Tipo></IdentificacaoRps><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao> <Status>0</Status></Rps><Competencia>" + elemListDataEmissao[0].InnerText + @"</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
                     }
@@ -533,14 +533,14 @@ namespace plugins
                 System.Xml.XmlNodeList elemListSerie = xmldoc.GetElementsByTagName("Serie", "*");
                 System.Xml.XmlNodeList elemListCodigoVerificacao = xmldoc.GetElementsByTagName("CodigoVerificacao", "*");
 
-                var xmldocOriginal = new XmlNamespaceManager(xmldoc.NameTable);
-                xmldocOriginal.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
+                var nsmgr = new XmlNamespaceManager(xmldoc.NameTable);
+                nsmgr.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
 
-                var xmldocOriginalRetorno = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", xmldocOriginal);
+                var elemNumeroRps = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", nsmgr);
 
                 if (null != elemListNumero && elemListNumero.Count > 0)
                 {
-                    var numeroRps =  xmldocOriginalRetorno != null ? xmldocOriginalRetorno.InnerText : elemListNumero[1].InnerText;
+                    var numeroRps =  elemNumeroRps != null ? elemNumeroRps.InnerText : elemListNumero[1].InnerText;
 
                     resposta = @"<ConsultarNfseRpsResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><CompNfse><Nfse><InfNfse><Numero>" + elemListNumero[0].InnerText + @"</Numero><CodigoVerificacao>" + elemListCodigoVerificacao[0].InnerText + @"</CodigoVerificacao><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + @"</Numero><Serie>" + elemListSerie[0].InnerText + @"</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao><Status>1</Status></Rps><Competencia>" + elemListDataEmissao[0].InnerText + @"</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ConsultarNfseRpsResposta>";
                 }
@@ -624,16 +624,16 @@ namespace plugins
                 System.Xml.XmlNodeList elemListNumero = xmldoc.GetElementsByTagName("Numero", "*");
                 System.Xml.XmlNodeList elemListCodigoVerificacao = xmldoc.GetElementsByTagName("CodigoVerificacao", "*");
 
-                var xmldocOriginal = new XmlNamespaceManager(xmldoc.NameTable);
-                xmldocOriginal.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
+                var nsmgr = new XmlNamespaceManager(xmldoc.NameTable);
+                nsmgr.AddNamespace("ns", "http://www.abrasf.org.br/nfse.xsd");
 
-                var xmldocOriginalRetorno = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", xmldocOriginal);
+                var elemNumeroRps = xmldoc.SelectSingleNode("//ns:IdentificacaoRps/ns:Numero", nsmgr);
 
                 xml = "";
                 if (null != elemListNumero && elemListNumero.Count > 0)
                 {
 
-                    var numeroRps = xmldocOriginalRetorno != null ? xmldocOriginalRetorno.InnerText : elemListNumero[1].InnerText;
+                    var numeroRps = elemNumeroRps != null ? elemNumeroRps.InnerText : elemListNumero[1].InnerText;
                     resposta = @"<ConsultarNfseFaixaResposta xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaNfse><CompNfse><Nfse><InfNfse><Numero>" + elemListNumero[0].InnerText + @"</Numero><CodigoVerificacao>" + elemListCodigoVerificacao[0].InnerText + @"</CodigoVerificacao><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + @"</Numero><Serie>E</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + elemListDataEmissao[0].InnerText + @"</DataEmissao><Status>1</Status></Rps><Competencia>" + elemListDataEmissao[0].InnerText + @"</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarNfseFaixaResposta>";
                 }
                 else
@@ -1594,8 +1594,8 @@ namespace plugins
             string retorno = "";
             try
             {
-                WebResponse _cResponse = webreq.GetResponse();
-                StreamReader f = new StreamReader(_cResponse.GetResponseStream());
+                WebResponse webresp = webreq.GetResponse();
+                StreamReader f = new StreamReader(webresp.GetResponseStream());
                 retorno = f.ReadToEnd();
                 f.Close();
 
